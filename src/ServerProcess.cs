@@ -29,7 +29,8 @@ public class ServerProcess
     public string Url => $"http://localhost:{_config.Server.Port}";
 
     /// <summary>
-    /// Returns only once the port is listening, so the caller can open the portal straight away.
+    /// Waits for the port to listen, a few seconds at most, so the caller can open the portal
+    /// straight away.
     /// </summary>
     public void Start()
     {
