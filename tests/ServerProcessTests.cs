@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -42,23 +43,34 @@ public class ServerProcessTests : SettingsFiles
     }
 
     [Fact]
-    public void StartRefusesAPortInUse()
+    public void StartRefusesAPortInUseOrAMissingServer()
     {
         var config = LocalConfig();
+        var server = new ServerProcess(config);
         var holder = new TcpListener(IPAddress.Loopback, config.Server.Port);
         holder.Start();
         try
         {
-            var server = new ServerProcess(config);
-
             var error = Assert.ThrowsAny<Exception>(server.Start);
-
             Assert.Contains(config.Server.Port.ToString(), error.Message);
             Assert.False(server.IsRunning);
         }
         finally
         {
             holder.Stop();
+        }
+
+        var script = Path.Combine(Paths.RootFolder, "server.js");
+        File.Move(script, script + ".away");
+        try
+        {
+            var error = Assert.ThrowsAny<Exception>(server.Start);
+            Assert.Contains("server.js", error.Message);
+            Assert.False(server.IsRunning);
+        }
+        finally
+        {
+            File.Move(script + ".away", script);
         }
     }
 }
