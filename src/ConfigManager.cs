@@ -24,7 +24,8 @@ public class ConfigManager
 
     /// <summary>
     /// Precedence: a readable root file wins and is copied to AppData; otherwise the AppData file
-    /// is copied to root; otherwise defaults are created and saved.
+    /// is copied to root; otherwise defaults are created and saved. A file that can't be read,
+    /// with no readable copy, throws and is left as it is.
     /// </summary>
     public AppConfig Load()
     {
@@ -36,8 +37,8 @@ public class ConfigManager
             try
             {
                 var rootText = File.ReadAllText(Paths.RootConfigFile);
-                // A bad root file is silently ignored and the AppData copy is used instead, and
-                // the root file is overwritten later by SaveToRoot.
+                // A bad root file is silently ignored when there is an AppData copy to use instead,
+                // and the root file is overwritten later by SaveToRoot.
                 var rootConfig = JsonSerializer.Deserialize<AppConfig>(rootText, JsonOptions);
                 if (rootConfig is not null)
                 {
@@ -47,7 +48,7 @@ public class ConfigManager
                     return rootConfig;
                 }
             }
-            catch (Exception)
+            catch (Exception) when (File.Exists(Paths.ConfigFile))
             {
                 // Ignore errors, fall through to AppData config
             }
@@ -75,13 +76,16 @@ public class ConfigManager
                 return config;
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // Ignore errors, fall back to defaults
+            // Defaults written over an unreadable file would lose every saved setting, so the
+            // file is kept and the error names it.
+            throw new InvalidDataException(
+                $"{Paths.ConfigFile} could not be read: {ex.Message}", ex);
         }
 
-        // An AppData file that fails to parse, or whose content is the JSON literal null, is
-        // replaced by defaults, discarding its content.
+        // An AppData file whose content is the JSON literal null holds no settings, and is
+        // replaced by defaults.
         var fallback = CreateDefaultConfig();
         Save(fallback);
         return fallback;

@@ -42,15 +42,21 @@ public class ConfigManagerTests : SettingsFiles
     }
 
     [Fact]
-    public void UnreadableAppDataFileIsReplacedByDefaults()
+    public void UnreadableFileWithNoReadableCopyStopsLoadAndIsKept()
     {
         Directory.CreateDirectory(Paths.AppDataFolder);
         File.WriteAllText(Paths.ConfigFile, "{ not json");
 
-        var config = new ConfigManager().Load();
+        var error = Assert.Throws<InvalidDataException>(() => new ConfigManager().Load());
 
-        Assert.Equal("ZalneVan Examination Center", config.Branding.CenterName);
-        var appData = JsonSerializer.Deserialize<AppConfig>(File.ReadAllText(Paths.ConfigFile))!;
-        Assert.Equal("ZalneVan Examination Center", appData.Branding.CenterName);
+        Assert.Contains(Paths.ConfigFile, error.Message);
+        Assert.Equal("{ not json", File.ReadAllText(Paths.ConfigFile));
+        Assert.False(File.Exists(Paths.BackendConfigFile));
+
+        File.Delete(Paths.ConfigFile);
+        File.WriteAllText(Paths.RootConfigFile, "{ not json");
+
+        Assert.ThrowsAny<JsonException>(() => new ConfigManager().Load());
+        Assert.Equal("{ not json", File.ReadAllText(Paths.RootConfigFile));
     }
 }
